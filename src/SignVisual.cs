@@ -114,9 +114,9 @@ namespace Quariza.Signs
 
         static int LightCap()
         {
-            int lod = LightLod.m_lightLimit;
+            int limit = LightLod.m_lightLimit;
             // A negative light limit means no limit.
-            return lod < 0 ? int.MaxValue : lod;
+            return limit < 0 ? int.MaxValue : limit;
         }
 
         static SignVisual Farthest()
